@@ -33,7 +33,7 @@ namespace CompanyProtocols.Networking
         /// </summary>
         public LNetworkEvent JesterPopEvent = LNetworkEvent.Connect("JesterFear_PopEvent",
             null,
-            () => GameMecanicOverhaul.JesterAIPatch.TriggerJesterFearEffect());
+            () => JesterAIPatch.TriggerJesterFearEffect());
 
         public Networking()
         {
