@@ -85,6 +85,7 @@ namespace BepInEx.Configuration
         public string Key { get; internal set; }
         public ConfigDescription Description { get; internal set; }
         internal object DefaultValue;
+        internal ConfigFile ConfigFile;
         internal abstract object BoxedValue { get; }
     }
 
@@ -94,29 +95,33 @@ namespace BepInEx.Configuration
         public T Value
         {
             get => _value;
-            set => _value = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
+            set
+            {
+                _value = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
+                ConfigFile.Save();
+            }
         }
         internal override object BoxedValue => _value;
     }
 
     /// <summary>
     /// A .cfg of [Section] headers and "Key = Value" lines. Binding takes the value the file holds,
-    /// else the default, and writes every new entry with its description and default; values of
-    /// keys not bound yet are kept.
+    /// else the default; the file is written again with each new entry or value, every entry with
+    /// its description and default, and values of keys not bound yet kept.
     /// </summary>
     public class ConfigFile
     {
-        private readonly string path;
+        public string ConfigFilePath { get; }
         private readonly Dictionary<(string, string), string> fileValues = new Dictionary<(string, string), string>();
         private readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            path = configPath;
-            if (File.Exists(path))
+            ConfigFilePath = configPath;
+            if (File.Exists(ConfigFilePath))
             {
                 string section = "";
-                foreach (string raw in File.ReadAllLines(path))
+                foreach (string raw in File.ReadAllLines(ConfigFilePath))
                 {
                     string line = raw.Trim();
                     if (line.StartsWith("[") && line.EndsWith("]")) section = line.Substring(1, line.Length - 2);
@@ -133,10 +138,9 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
             if (entries.TryGetValue((section, key), out ConfigEntryBase bound)) return (ConfigEntry<T>)bound;
-            var entry = new ConfigEntry<T> { Section = section, Key = key, Description = configDescription ?? new ConfigDescription(""), DefaultValue = defaultValue };
-            entry.Value = fileValues.TryGetValue((section, key), out string text) ? (T)Read(text, typeof(T)) : defaultValue;
+            var entry = new ConfigEntry<T> { Section = section, Key = key, Description = configDescription ?? new ConfigDescription(""), DefaultValue = defaultValue, ConfigFile = this };
             entries[(section, key)] = entry;
-            Save();
+            entry.Value = fileValues.TryGetValue((section, key), out string text) ? (T)Read(text, typeof(T)) : defaultValue;
             return entry;
         }
 
@@ -146,9 +150,9 @@ namespace BepInEx.Configuration
         internal static string Write(object value) =>
             value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
 
-        private void Save()
+        internal void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
             var lines = new List<string>();
             foreach (string section in entries.Keys.Concat(fileValues.Keys).Select(k => k.Item1).Distinct().OrderBy(s => s, StringComparer.Ordinal))
             {
@@ -168,7 +172,7 @@ namespace BepInEx.Configuration
                     lines.Add("");
                 }
             }
-            File.WriteAllLines(path, lines);
+            File.WriteAllLines(ConfigFilePath, lines);
         }
     }
 }

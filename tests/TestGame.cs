@@ -55,6 +55,7 @@ public static class TestGame
         Plugin.ExcludedMoons.Value = "CompanyBuildingLevel,LiquidationLevel,ParadonLevel";
         Plugin.BaseMultiplier.Value = 1f;
         Plugin.MultiplierIncrement.Value = 0.5f;
+        foreach (var multiplier in MoonMultiplierManager.MoonMultipliers.Values) multiplier.Value = 1f;
         foreach (string f in Directory.GetFiles(Application.persistentDataPath)) File.Delete(f);
 
         Scene s = Scene.Build();
