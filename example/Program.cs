@@ -59,7 +59,8 @@ public static class Program
 
         s.RoundManager.FinishGeneratingLevel();
         s.Time.SyncTimeClientRpc(100f, (int)s.Time.timeUntilDeadline);
-        Print("Landing", $"globalTime {s.Time.globalTime:F1} (of a {s.Time.lengthOfHours * s.Time.numberOfHours:F0} day)");
+        float day = s.Time.lengthOfHours * s.Time.numberOfHours;
+        Print("Landing", $"globalTime {s.Time.globalTime:F1} of {day:F0}: landed at hour {6f + 18f * s.Time.globalTime / day:F2}");
 
         s.PlaceScrap();
         s.PlaceEnemies();

@@ -11,8 +11,8 @@ using UnityEngine.AI;
 using UnityEngine.UI;
 
 public enum LevelWeatherType { None = -1, DustClouds, Rainy, Stormy, Foggy, Flooded, Eclipsed }
-public enum ScreenShakeType { Small, Big, Long, VeryStrong }
-public enum CauseOfDeath { Unknown, Bludgeoning, Gravity, Blast, Strangulation, Suffocation, Mauling, Gunshots, Drowning }
+public enum ScreenShakeType { Big, Small }
+public enum CauseOfDeath { Unknown, Mauling }
 
 public class QuotaSettings
 {

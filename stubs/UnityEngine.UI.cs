@@ -23,7 +23,7 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : Behaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+        public enum ScaleMode { ScaleWithScreenSize }
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution;
         public float matchWidthOrHeight;
