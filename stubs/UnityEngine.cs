@@ -213,7 +213,7 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
