@@ -125,7 +125,9 @@ public class StartOfRound : NetworkBehaviour
     public void ShipLeave() { }
     public void ShipHasLeft() { }
     public void ResetShip() { }
-    private void PlayFirstDayShipAnimation(bool waitForMenuAnimation) { }
+    /// <summary>Not a game member: counts the first-day ship animations played.</summary>
+    public int firstDayAnimationsPlayed;
+    private void PlayFirstDayShipAnimation(bool waitForMenuAnimation) => firstDayAnimationsPlayed++;
 
     /// <summary>Switches the level wherever the game holds it.</summary>
     public void ChangeLevelServerRpc(int levelID, int newGroupCreditsAmount)

@@ -22,6 +22,7 @@ public class SaveTests
         File.WriteAllText(TestGame.SavePath(), save);
         s.Time.quotaFulfilled = 60;
         s.Round.LoadShipGrabbableItems();
+        Assert.Equal(1, s.Round.firstDayAnimationsPlayed);
         Assert.Equal(1.5f, Plugin.CurrentRunMultiplier);
         Assert.Equal(new[] { 11, 22, 33 }, Plugin.MoonSeeds);
         Assert.Equal(new[] { "VowLevel", "MarchLevel", "RendLevel" }, Plugin.ChosenMoonNames);

@@ -14,9 +14,8 @@ namespace GameMecanicOverhaul
             // Assumes a network manager exists; a null singleton throws here.
             bool isServer = NetworkManager.Singleton.IsServer;
 
-            // Only when StartOfRound is missing, the private first-day ship animation is invoked
-            // on a null instance.
-            if (StartOfRound.Instance == null)
+            // When StartOfRound is present, its private first-day ship animation is invoked on it.
+            if (StartOfRound.Instance != null)
             {
                 var method = typeof(StartOfRound).GetMethod("PlayFirstDayShipAnimation",
                     System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
