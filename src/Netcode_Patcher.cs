@@ -1,6 +1,7 @@
 using HarmonyLib;
 using GameNetcodeStuff;
 using System;
+using System.Runtime.CompilerServices;
 
 using UnityEngine;
 
@@ -85,10 +86,9 @@ public class ClockPatch
 public class JesterAIPatch
 {
     /// <summary>
-    /// This is shared across every Jester instance, so with several Jesters the edge detection
-    /// tracks whichever one updated last.
+    /// Each Jester keeps its own previous state, so with several Jesters each pop is seen once.
     /// </summary>
-    private static int previousStateCache = -1;
+    private static readonly ConditionalWeakTable<JesterAI, StrongBox<int>> previousStateCache = new ConditionalWeakTable<JesterAI, StrongBox<int>>();
     private static float footstepTimer = 0f;
 
     public static void TriggerJesterFearEffect()
@@ -131,7 +131,8 @@ public class JesterAIPatch
     {
         // The pop event fires only on the transition into state 2, and only from the server, so
         // clients get one event per pop.
-        if (__instance.currentBehaviourStateIndex == 2 && previousStateCache != 2)
+        StrongBox<int> previousState = previousStateCache.GetValue(__instance, _ => new StrongBox<int>(-1));
+        if (__instance.currentBehaviourStateIndex == 2 && previousState.Value != 2)
         {
             if (__instance.IsServer)
             {
@@ -141,7 +142,7 @@ public class JesterAIPatch
 
         // The cache is updated after the check so the next frame compares against this frame's
         // state.
-        previousStateCache = __instance.currentBehaviourStateIndex;
+        previousState.Value = __instance.currentBehaviourStateIndex;
 
         if (__instance.currentBehaviourStateIndex == 2 && !__instance.isEnemyDead)
         {

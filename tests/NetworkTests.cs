@@ -40,6 +40,7 @@ public class NetworkTests
     {
         var s = TestGame.NewDay();
         var jester = s.PlaceJester(new Vector3(20f, 0f, 0f));
+        s.PlaceJester(new Vector3(90f, 0f, 0f));
         EngineLoop.Step();
         jester.currentBehaviourStateIndex = 2;
         EngineLoop.Step();
