@@ -48,7 +48,13 @@ public class DayTests
         s.Round.StartGame();
         Assert.Equal(3, s.Round.currentLevelID);
         Assert.True(s.Round.inShipPhase);
-        Assert.Contains("TIP DESTINATION CHANGED | The Company deploys you on CompanyBuildingLevel !", s.Hud.shown);
+        Assert.Contains("TIP DESTINATION CHANGED | The Company deploys you on Gordion !", s.Hud.shown);
+
+        Plugin.FinalMoon.Value = "march";
+        s.Round.ChangeLevelServerRpc(2, 0);
+        s.Round.StartGame();
+        Assert.Equal(5, s.Round.currentLevelID);
+        Assert.Contains("TIP DESTINATION CHANGED | The Company deploys you on march !", s.Hud.shown);
     }
 
     [Fact]

@@ -53,6 +53,7 @@ public static class TestGame
         Plugin.MinMoons.Value = 2;
         Plugin.MaxMoons.Value = 4;
         Plugin.ExcludedMoons.Value = "CompanyBuildingLevel,LiquidationLevel,ParadonLevel";
+        Plugin.FinalMoon.Value = "CompanyBuildingLevel";
         Plugin.BaseMultiplier.Value = 1f;
         Plugin.MultiplierIncrement.Value = 0.5f;
         foreach (var multiplier in MoonMultiplierManager.MoonMultipliers.Values) multiplier.Value = 1f;

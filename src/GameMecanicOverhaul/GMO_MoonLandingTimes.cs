@@ -163,7 +163,7 @@ namespace GameMecanicOverhaul
                 var targetLevels = StartOfRound.Instance.levels
                     .Where(l => l != null && l.levelID != 3 &&
                                  !string.IsNullOrWhiteSpace(l.name) &&
-                                 targetMoonName.Any(excluded => l.name.IndexOf(excluded, StringComparison.OrdinalIgnoreCase) >= 0))
+                                 l.name.IndexOf(targetMoonName, StringComparison.OrdinalIgnoreCase) >= 0)
                     .GroupBy(l => l.name)
                     .Select(g => g.First())
                     .ToList();
@@ -175,9 +175,9 @@ namespace GameMecanicOverhaul
                 else
                 {
                     CompanyProtocols.Networking.Networking.Instance.HudAlertMsg.SendClients(Plugin.FinalMoon.Value);
+                    targetID = targetLevels[0].levelID;
                 }
-                // Whatever the matches, the server always routes to level 3; the matches only
-                // decide the alert text.
+                // With no match the server routes to level 3, else to the first matching level.
                 __instance.ChangeLevelServerRpc(targetID, terminalCredits);
                 return false;
             }
