@@ -85,6 +85,11 @@ namespace UnityEngine
             return co;
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null && routine.owner == this) routine.done = true;
+        }
+
         public void StopAllCoroutines()
         {
             foreach (var co in EngineLoop.coroutines.Where(c => c.owner == this)) co.done = true;

@@ -19,10 +19,11 @@ namespace GameMecanicOverhaul
         private static TextMeshProUGUI _titleText;
         private static TextMeshProUGUI _bodyText;
         private static CanvasGroup _canvasGroup;
+        private static Coroutine _warningRoutine;
 
         /// <summary>
-        /// Does nothing until the HUD exists. Each call restarts the animation without stopping
-        /// earlier ones, so overlapping calls drive the same alpha values at once.
+        /// Does nothing until the HUD exists. Each call stops the running animation and starts it
+        /// again, so only one drives the alpha values.
         /// </summary>
         public static void DisplayWarning(string title, string body, AudioClip sfx = null)
         {
@@ -45,7 +46,8 @@ namespace GameMecanicOverhaul
             }
 
             // The coroutine is owned by the HUD manager, so it stops if that object is destroyed.
-            HUDManager.Instance.StartCoroutine(WarningAnimationSequence());
+            if (_warningRoutine != null) HUDManager.Instance.StopCoroutine(_warningRoutine);
+            _warningRoutine = HUDManager.Instance.StartCoroutine(WarningAnimationSequence());
         }
 
         /// <summary>
