@@ -34,7 +34,7 @@ namespace GameMecanicOverhaul
             ScrapTracker.CalculateCollectedScrap();
 
             PlayersRegistry.Clear();
-            int inShipDeadOrAbandonedCount = 0;
+            int deadOrAbandonedCount = 0;
             bool isAnyPlayerInShip = false;
             foreach (var p in StartOfRound.Instance.allPlayerScripts)
             {
@@ -71,12 +71,12 @@ namespace GameMecanicOverhaul
                         {
                             if (p.deadBody == null || !p.deadBody.isInShip)
                             {
-                                inShipDeadOrAbandonedCount++;
+                                deadOrAbandonedCount++;
                             }
                         }
                         else
                         {
-                            inShipDeadOrAbandonedCount++;
+                            deadOrAbandonedCount++;
                         }
                     }
                 }
@@ -93,7 +93,7 @@ namespace GameMecanicOverhaul
             int groupCredits = terminal != null ? terminal.groupCredits : 0;
 
             int result = groupCredits;
-            for (int i = 0; i < inShipDeadOrAbandonedCount; i++)
+            for (int i = 0; i < deadOrAbandonedCount; i++)
             {
                 // Each counted player takes 20% of what is left, rounded up; 1000 credits with two
                 // counted gives 1000 → 800 → 640, a penalty of 360.

@@ -121,8 +121,7 @@ namespace LethalCompanyProtocols
 
         private void Awake()
         {
-            var howManyInstance = Instance == null;
-            if (howManyInstance)
+            if (Instance == null)
             {
                 Instance = this;
             }
