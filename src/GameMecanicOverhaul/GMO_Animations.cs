@@ -47,7 +47,7 @@ namespace GameMecanicOverhaul
             float totalScrapInLevel = Plugin.totalScrapSurLune;
             float collectedScrapValue = Plugin.collectedScrapSurLune;
             // A level with no scrap gives a ratio of 0 and grade D, avoiding a division by zero.
-            float ratio = totalScrapInLevel > 0 ? (float)collectedScrapValue / totalScrapInLevel : 0f;
+            float ratio = totalScrapInLevel > 0 ? collectedScrapValue / totalScrapInLevel : 0f;
             int collectedCount = Plugin.collectedNB;
             int totalCount = Plugin.allNB;
             string grade = "D";
@@ -78,7 +78,6 @@ namespace GameMecanicOverhaul
             TMP_FontAsset font = HUDManager.Instance.weightCounter.font;
             foreach (var entry in Plugin.PlayersRegistry)
             {
-                ulong playerId = entry.Key;
                 PlayerData pData = entry.Value;
                 string pName = pData.PlayerName;
                 string status = "ACTIVE";
@@ -128,7 +127,6 @@ namespace GameMecanicOverhaul
             // Length counts the rich-text tags, while characterCount counts only visible glyphs.
             // The check after each step ends the loop once every glyph is shown.
             int total = t.Length;
-            var textInfo = el.textInfo;
             while (el.maxVisibleCharacters < total)
             {
                 el.maxVisibleCharacters++;

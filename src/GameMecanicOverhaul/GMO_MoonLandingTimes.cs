@@ -44,8 +44,7 @@ namespace GameMecanicOverhaul
                 rng.Next(); // On garde ton petit hack anti-déterminisme strict
 
                 // 33% de chances pour chaque type de jour (0=Early, 1=Normal, 2=Late)
-                int dayTypeRoll = rng.Next(0, 3);
-                LandingTimeType type = (LandingTimeType)dayTypeRoll;
+                LandingTimeType type = (LandingTimeType)rng.Next(0, 3);
                 float targetHour;
 
                 switch (type)

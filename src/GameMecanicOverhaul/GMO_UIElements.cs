@@ -132,7 +132,7 @@ namespace GameMecanicOverhaul
             content.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
             sr.content = cRt;
-            sr.viewport = vpRt.GetComponent<RectTransform>();
+            sr.viewport = vpRt;
 
             this.PlayerListContent = cRt;
         }
@@ -145,7 +145,7 @@ namespace GameMecanicOverhaul
         {
             GameObject row = new GameObject("PlayerRow");
             row.transform.SetParent(PlayerListContent, false);
-            RectTransform rt = row.AddComponent<RectTransform>();
+            row.AddComponent<RectTransform>();
 
             // Mini layout pour la ligne elle-même
             LayoutElement le = row.AddComponent<LayoutElement>();
@@ -249,7 +249,7 @@ namespace GameMecanicOverhaul
             // Each call adds one row to the given container; callers clear old rows themselves.
             GameObject row = new GameObject("EnemyRow");
             row.transform.SetParent(container, false);
-            RectTransform rt = row.AddComponent<RectTransform>();
+            row.AddComponent<RectTransform>();
 
             // Texte
             var txt = CreateTxt("Text", row.transform, font, 16, Vector2.zero);

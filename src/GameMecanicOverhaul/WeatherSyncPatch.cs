@@ -41,7 +41,7 @@ namespace GameMecanicOverhaul
                 SelectableLevel level = __instance.levels[i];
                 if (level.randomWeathers == null || level.randomWeathers.Length == 0)
                 {
-                    level.currentWeather = (LevelWeatherType)(-1);
+                    level.currentWeather = LevelWeatherType.None;
                     continue;
                 }
 
@@ -59,7 +59,7 @@ namespace GameMecanicOverhaul
                 }
                 else
                 {
-                    level.currentWeather = (LevelWeatherType)(-1);
+                    level.currentWeather = LevelWeatherType.None;
                 }
             }
         }

@@ -106,7 +106,7 @@ namespace LethalReplacementCrew
 
             // 3. VAISSEAU (Rotation Y seulement pour éviter qu'il penche vers le sol)
             Quaternion flatRotation = Quaternion.Euler(0, targetNode.eulerAngles.y, 0);
-            GameObject ship = SpawnFakeShipLocal(shipPosition, flatRotation);
+            SpawnFakeShipLocal(shipPosition, flatRotation);
             // The host spawns its own ship, then sends the pose; clients build a local copy that
             // is not networked.
             SyncShipToClients(shipPosition, flatRotation);
