@@ -82,7 +82,7 @@ public class ClockPatch
     }
 }
 
-[HarmonyPatch(typeof(JesterAI), "Update")] // Cible sp√©cifique
+[HarmonyPatch(typeof(JesterAI), "Update")] // Cible spécifique
 public class JesterAIPatch
 {
     /// <summary>

@@ -41,7 +41,7 @@ namespace GameMecanicOverhaul
                 int dailySeed = seed + dayOffset + moonName.GetHashCode();
 
                 System.Random rng = new System.Random(dailySeed);
-                rng.Next(); // On garde ton petit hack anti-déterminisme strict
+                rng.Next(); // On garde le petit hack anti-déterminisme strict
 
                 // 33% de chances pour chaque type de jour (0=Early, 1=Normal, 2=Late)
                 LandingTimeType type = (LandingTimeType)rng.Next(0, 3);
@@ -58,7 +58,7 @@ namespace GameMecanicOverhaul
                         break;
                     default:
                         type = LandingTimeType.Normal;
-                        targetHour = 7.85f; // On fixe l'horaire de base à 07:51 comme voulu !
+                        targetHour = 7.85f; // On fixe l'horaire de base à 07:51
                         break;
                 }
 
@@ -80,7 +80,7 @@ namespace GameMecanicOverhaul
             return $"{displayH}:{m:D2} {suffix}";
         }
 
-        // === 2. PATCHS HARMONY POUR LE MATIN ===
+        // === PATCHS HARMONY POUR LE MATIN ===
         [HarmonyPatch(typeof(TimeOfDay), "SyncTimeClientRpc")]
         public class LandingTimePatch
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace GameMecanicOverhaul
 {
-    // Utilisation de Harmony pour refuser l'affichage selon tes critères
+    // Utilisation de Harmony pour refuser l'affichage selon ces critères
     [HarmonyPatch(typeof(HUDManager))]
     public class HUDRemoverPatches
     {

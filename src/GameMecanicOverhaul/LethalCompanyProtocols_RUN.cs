@@ -121,13 +121,13 @@ namespace GameMecanicOverhaul
                 _ => "LCSaveFile1"
             };
 
-            // On reconstruit le chemin exact que ton mod utilise forcément
+            // On reconstruit le chemin exact que le mod utilise
             string gmoSavePath = System.IO.Path.Combine(Application.persistentDataPath, saveName + "_gmo.txt");
 
             // A failed delete is only logged, so the vanilla file delete still goes ahead.
             try
             {
-                // On s'assure de supprimer SEULEMENT ton fichier modifié !
+                // On s'assure de supprimer SEULEMENT le fichier du mod !
                 if (System.IO.File.Exists(gmoSavePath))
                 {
                     System.IO.File.Delete(gmoSavePath);

@@ -155,7 +155,7 @@ namespace LethalCompanyProtocols
                     // LaunchPatch
                     harmony.PatchAll(typeof(LaunchPatch));
 
-                    // 2. REPLACEMENT CREW 
+                    // REPLACEMENT CREW
                     harmony.PatchAll(typeof(ReplacementCrewHandler));
 
                     // DeletePatch

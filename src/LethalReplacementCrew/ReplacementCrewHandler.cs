@@ -168,7 +168,7 @@ namespace LethalReplacementCrew
         {
             if (!NetworkManager.Singleton.IsServer) return;
 
-            // 1. Préparation pour la synchro atomique
+            // Préparation pour la synchro atomique
             var validScraps = StartOfRound.Instance.allItemsList.itemsList
                 .Where(item => item.isScrap && item.spawnPrefab != null)
                 .ToList();

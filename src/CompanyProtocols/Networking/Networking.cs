@@ -46,7 +46,7 @@ namespace CompanyProtocols.Networking
             // error.
             try
             {
-                // 1. VARIABLES
+                // VARIABLES
                 this.ChosenMoonsVar = LNetworkVariable<string[]>.Connect("GMO_ChosenMoons", new string[0], LNetworkVariableWritePerms.Server,
                     (oldVal, newVal) =>
                     {

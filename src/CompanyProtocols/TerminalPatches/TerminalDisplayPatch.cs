@@ -52,13 +52,13 @@ namespace CompanyProtocols.TerminalPatches
                         string landingTime = "<color=#FFFFFF>8.0h</color>";
                         if (LandingTimeManager.MoonLandingTimes.TryGetValue(moon.name, out MoonTimeData data))
                         {
-                            // 1. Color based on type (Keep your original logic)
+                            // 1. Color based on type
                             string colorHex;
                             if (data.Type == GameMecanicOverhaul.LandingTimeType.Early) colorHex = "#00FFFF";
                             else if (data.Type == GameMecanicOverhaul.LandingTimeType.Late) colorHex = "#FFA500";
                             else colorHex = "#FFFFFF";
 
-                            // 2. Formatting the time into 12h format (via your shared method)
+                            // 2. Formatting the time into 12h format
                             // We directly use data.TargetHour (the base hour generated at the start of the round)
                             string formattedTime = LandingTimeManager.FormatTimeToClock(data.TargetHour);
 
